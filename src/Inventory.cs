@@ -11,6 +11,7 @@ public partial class Inventory : NetworkBehaviour
     InventoryItem equippedItem;
 
     const float itemPickupRange = 5f;
+    const float itemDropDistance = 1.5f;
 
     void Start()
     {
@@ -158,7 +159,15 @@ public partial class Inventory : NetworkBehaviour
         }
     }
 
+    [ServerRpc]
+    void DropItemServerRpc(NetworkInventoryItem networkInventoryItem)
+    {
+        if(NetworkManager == null || !NetworkManager.IsListening) return;
 
+        GameObject itemPickup = Instantiate(itemPickupPrefab, transform.position + transform.forward * itemDropDistance, Quaternion.identity);
+        itemPickup.GetComponent<NetworkObject>().Spawn();
+        itemPickup.GetComponent<ItemPickup>().networkInventoryItem.Value = networkInventoryItem;
+    }
 }
 
 public class InventoryItem

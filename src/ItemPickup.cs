@@ -26,4 +26,11 @@ public partial class ItemPickup : NetworkBehaviour
         gameObject.GetComponent<NetworkObject>().Despawn(true);
     }
 
+    [ServerRpc(RequireOwnership = false)]
+    void ChangeItemServerRpc(NetworkInventoryItem networkInventoryItem)
+    {
+        if(NetworkManager == null || !NetworkManager.IsListening) return;
+
+        this.networkInventoryItem.Value = networkInventoryItem;
+    }
 }
