@@ -15,8 +15,7 @@ static class Example
     internal static readonly Weapon weapon = new Weapon { name = "Weapon" };
     internal static readonly Syringe syringe = new Syringe { name = "Syringe", maxAmount = 3 };
 
-    internal static ConnectionManager connectionManager;
-    internal static GameObject itemPickupPrefab;
+    static ConnectionManager connectionManager;
     static GameObject connectionCanvas;
     static TMP_Text codeText, healthText;
 
@@ -40,7 +39,7 @@ static class Example
         Item[] items = { weapon, syringe };
         Add<ItemReference>(new GameObject("ItemReference"), "items", items);
 
-        itemPickupPrefab = Inactive("ItemPickup");
+        GameObject itemPickupPrefab = Inactive("ItemPickup");
         itemPickupPrefab.AddComponent<NetworkObject>();
         itemPickupPrefab.AddComponent<ItemPickup>();
         itemPickupPrefab.AddComponent<Collider>();
