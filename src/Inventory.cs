@@ -1,7 +1,7 @@
 using Unity.Netcode;
 using UnityEngine;
 
-public partial class Inventory : NetworkBehaviour
+public class Inventory : NetworkBehaviour
 {
     [SerializeField] Character character;
     [SerializeField] GameObject itemPickupPrefab;

@@ -1,7 +1,7 @@
 using Unity.Netcode;
 using UnityEngine;
 
-public partial class ItemPickup : NetworkBehaviour
+public class ItemPickup : NetworkBehaviour
 {
     internal NetworkVariable<NetworkInventoryItem> networkInventoryItem = new NetworkVariable<NetworkInventoryItem>(default, 
     NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission.Server);
